@@ -1,0 +1,45 @@
+namespace Hermes.Data.Properties {
+    /// <summary>
+    ///   一個強型別資源類別，用以尋找當地語系化的字串等等。
+    /// </summary>
+    // 這個類別是自動產生的，誠如 StronglyTypedResourceBuilder
+    // 類別透過像是 ResGen 或 Visual Studio 之類的工具，從
+    // .ResX 檔案所領導。
+    // 若要加入或移除成員，請編輯 .ResX 檔案，然後重新執行 ResGen
+    // 一律加上 /str 選項重新建置，或是重建 VS 專案。
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        private static global::System.Resources.ResourceManager resourceMan;
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        internal Resources() {
+        }
+        /// <summary>
+        ///   傳回這個類別使用的快取的 ResourceManager 執行個體。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if ((resourceMan == null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Hermes.Data.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        /// <summary>
+        ///   覆寫目前執行緒的 CurrentUICulture 屬性，對象是
+        ///   使用這個強型別資源類別的所有資源查閱。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}
