@@ -5,11 +5,11 @@ using System.Threading.Tasks;
 using System.Windows;
 using Hermes.Data;
 using Hermes.DataAccess.Mongo.Screens;
-using BralarexFW;
+using ChahoFW;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using Logger = BralarexFW.Logger;
-using TraceCollection = BralarexFW.TraceCollection;
+using Logger = ChahoFW.Logger;
+using TraceCollection = ChahoFW.TraceCollection;
 
 namespace Hermes.DataAccess
 {
@@ -247,14 +247,14 @@ namespace Hermes.DataAccess
                 string result = "";
                 switch (dut.State)
                 {
-                    case DUTStateEnum.Tuning:
+                    case DUTStateEnum.InProcess:
                         state = "TUNING";
                         break;
-                    case DUTStateEnum.Done:
+                    case DUTStateEnum.Passed:
                         state = "DONE";
                         result = "PASS";
                         break;
-                    case DUTStateEnum.Fail:
+                    case DUTStateEnum.Failed:
                         state = "DONE";
                         result = "FAIL";
                         break;

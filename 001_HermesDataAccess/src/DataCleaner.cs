@@ -141,7 +141,7 @@ namespace Hermes.DataAccess
         {
             // CleanEnable is only touched on the worker thread, so the tick handler reads it
             // without locking.
-            await Dispatcher.InvokeAsync(() => { CleanEnable = enable; });
+            await Dispatcher.InvokeAsync(() => { CleanEnable = enable; }).Task;
         }
         #endregion
 

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using BralarexFW;
+using ChahoFW;
 
 namespace Hermes.Data
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BralarexFW;
+using ChahoFW;
 using Hermes.Data;
 
 namespace Hermes

@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Http;
 using System;
-using Zalrador.Core.Interfaces.ControllerInterfaces;
 
 namespace Hermes.Data.Interface
 {

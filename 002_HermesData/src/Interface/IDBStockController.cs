@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Http;
-using Zalrador.Core.Interfaces.ControllerInterfaces;
 
 namespace Hermes.Data.Interface
 {

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Net.Http;
-using Zalrador.Core.Interfaces.ControllerInterfaces;
 
 namespace Hermes.Data.Interface
 {

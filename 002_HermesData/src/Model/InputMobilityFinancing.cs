@@ -1,4 +1,3 @@
-using Smiledealer.Core.Services.Financial;
 using System.Collections.Generic;
 
 

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using BralarexFW;
+using ChahoFW;
 
 namespace Hermes.Data.Views
 {
