@@ -533,18 +533,23 @@ namespace Hermes.DataAccess
                 {
                     Name = "Statistics",
                     Description = "STATISTICS",
-                    CreateViewDelegate = () => new DutStatisticsScreen(),
+                    CreateViewDelegate = CreateStatisticsScreen,
                     CreateDataContextDelegate = () => new DutStatisticsScreenModel()
                 },
                 new ScreenItem
                 {
                     Name = "Details",
                     Description = "DETAILS",
-                    CreateViewDelegate = () => new DutDetailScreen(),
+                    CreateViewDelegate = CreateDetailScreen,
                     CreateDataContextDelegate = () => new DutDetailScreenModel()
                 }
             };
         }
+
+        // Instance methods rather than lambdas, so that no static field of a WPF type stands beside
+        // the class's other lambdas: Mono, which has no WPF, can then run them.
+        private FrameworkElement CreateStatisticsScreen() => new DutStatisticsScreen();
+        private FrameworkElement CreateDetailScreen() => new DutDetailScreen();
         #endregion
     }
 }
