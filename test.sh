@@ -2,7 +2,7 @@
 # Builds everything and runs all tests under Mono; the last line reads "N passed, N failed".
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Hermes.sln -c Release -nologo -v quiet -clp:ErrorsOnly
+out=$(dotnet build Hermes.sln -c Release -nologo -v quiet 2>&1) || { echo "$out"; exit 1; }
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 mkdir -p .test-results
