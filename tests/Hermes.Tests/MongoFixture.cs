@@ -1,5 +1,8 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using ChahoFW;
+using Hermes.Data;
 using Hermes.DataAccess;
 using MongoDB.Bson;
 using MongoDB.Driver;
@@ -42,6 +45,43 @@ namespace Hermes.Tests
                 collection.Traces.Add(trace);
             }
             return collection;
+        }
+
+        /// <summary>
+        /// Stores a DUT as the station does: registered, marked, then updated, with its processing
+        /// moved to the given start, its INIT and FINAL traces and one polish record per request.
+        /// </summary>
+        public static async Task<DUT> StoreDutAsync(DataAccessor accessor, DUTStateEnum state, DateTime start, string system = "ST-01", params PolishRequest[] polish)
+        {
+            var dut = new DUT { SystemName = system };
+            await accessor.RegisterDUTAsync(dut);
+            dut.StartProcess();
+            await accessor.SaveDutTracesAsync(dut, "INIT", Traces(0.9));
+            foreach (var request in polish)
+                dut.AddPolishRecord(request, Traces(0.5));
+            if (state == DUTStateEnum.Passed) dut.MarkPassed();
+            if (state == DUTStateEnum.Failed) dut.MarkFailed();
+            if (state == DUTStateEnum.Rejected) dut.MarkReject(1, "reject");
+            if (state == DUTStateEnum.Error) dut.MarkError(1, "error");
+            await accessor.SaveDutTracesAsync(dut, "FINAL", Traces(0.1));
+            dut.TuningStartTime = start;
+            dut.TuningEndTime = start.AddMinutes(1);
+            await accessor.UpdateDUTAsync(dut);
+            return dut;
+        }
+
+        /// <summary>
+        /// Waits for what a screen model does in the background, for ten seconds at most.
+        /// </summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done())
+            {
+                if (watch.Elapsed > TimeSpan.FromSeconds(10))
+                    throw new TimeoutException();
+                Thread.Sleep(10);
+            }
         }
 
         public void Dispose() => Server.Dispose();

@@ -125,97 +125,161 @@ namespace Hermes.DataAccess.Mongo.Screens
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public DateTime? StartDate { get; set; }
+		public DateTime? StartDate
+		{
+			get { return GetPropertyValue<DateTime?> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public DateTime? StartTime { get; set; }
+		public DateTime? StartTime
+		{
+			get { return GetPropertyValue<DateTime?> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public DateTime? EndDate { get; set; }
+		public DateTime? EndDate
+		{
+			get { return GetPropertyValue<DateTime?> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public DateTime? EndTime { get; set; }
+		public DateTime? EndTime
+		{
+			get { return GetPropertyValue<DateTime?> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public List<DutInfo> DUTs { get; set; }
+		public List<DutInfo> DUTs
+		{
+			get { return GetPropertyValue<List<DutInfo>> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 Passed { get; set; }
+		public Int32 Passed
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 FirstPass { get; set; }
+		public Int32 FirstPass
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 Failed { get; set; }
+		public Int32 Failed
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 Rejected { get; set; }
+		public Int32 Rejected
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 Error { get; set; }
+		public Int32 Error
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Int32 Total { get; set; }
+		public Int32 Total
+		{
+			get { return GetPropertyValue<Int32> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public double Yield { get; set; }
+		public double Yield
+		{
+			get { return GetPropertyValue<double> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public double FirstPassPercent { get; set; }
+		public double FirstPassPercent
+		{
+			get { return GetPropertyValue<double> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public TimeBracket[] TimeBrackets { get; set; }
+		public TimeBracket[] TimeBrackets
+		{
+			get { return GetPropertyValue<TimeBracket[]> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public PolishRequest[] PolishRecords { get; set; }
+		public PolishRequest[] PolishRecords
+		{
+			get { return GetPropertyValue<PolishRequest[]> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public Boolean IsLocalSelf { get; set; }
+		public Boolean IsLocalSelf
+		{
+			get { return GetPropertyValue<Boolean> (); }
+			set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
@@ -229,7 +293,11 @@ namespace Hermes.DataAccess.Mongo.Screens
 		/// 
 		/// </summary>
 		[ChahoProperty]
-		public System.Windows.Input.ICommand SearchCommand { get; private set; }
+		public System.Windows.Input.ICommand SearchCommand
+		{
+			get { return GetPropertyValue<System.Windows.Input.ICommand> (); }
+			private set { SetPropertyValue (value); }
+		}
 
 		/// <summary>
 		/// 
