@@ -615,11 +615,11 @@ namespace Hermes.DataAccess.Mongo.Screens
                                 var result = item["Result"].ToString();
                                 var state = item["State"].ToString();
 
-                                // A record with no result is shown as ERROR unless its State is
-                                // DONE, in which case it is shown as INPROC.
+                                // A record with no result is shown as INPROC while its State is
+                                // not DONE, and as ERROR when it is DONE.
                                 if (string.IsNullOrWhiteSpace(result))
                                 {
-                                    if (state != "DONE")
+                                    if (state == "DONE")
                                         result = "ERROR";
                                     else
                                         result = "INPROC";
@@ -671,18 +671,18 @@ namespace Hermes.DataAccess.Mongo.Screens
         /// last records once it has been loaded (HasData), so a known window can be queried
         /// directly instead of skipping through the collection. A loaded current page is re-read
         /// from its own Start to Stop. NextPage passes the page it left as prev, so the next page
-        /// is read ascending from that page's Stop up to End. PrevPage passes the page it left as
-        /// next, so the previous page is read descending from Start down to that page's Start,
-        /// which gives the nearest records before it.
+        /// is read ascending from just after that page's Stop up to End. PrevPage passes the page
+        /// it left as next, so the previous page is read descending from just before that page's
+        /// Start down to Start, which gives the nearest records before it.
         /// </summary>
         private async Task SearchPageAsync(DutPageInfo current, DutPageInfo next, DutPageInfo prev)
         {
             if (current?.HasData ?? false)
                 await SearchAsync(current.Start, current.Stop, null, Limit, SortDirection.Ascending);
             else if (prev?.HasData ?? false)
-                await SearchAsync(prev.Stop, End, null, Limit, SortDirection.Ascending);
+                await SearchAsync(prev.Stop.AddMilliseconds(1), End, null, Limit, SortDirection.Ascending);
             else if (next?.HasData ?? false)
-                await SearchAsync(Start, next.Start, null, Limit, SortDirection.Descending);
+                await SearchAsync(Start, next.Start.AddMilliseconds(-1), null, Limit, SortDirection.Descending);
             else if (this.PageIndex == 1)
                 await SearchAsync(Start, End, null, Limit, SortDirection.Ascending);
             else if (this.PageIndex == this.Pages.Count)
