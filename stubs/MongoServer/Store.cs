@@ -144,9 +144,7 @@ namespace MongoServer
                 var update = updates[i].AsBsonDocument;
                 var filter = update["q"].AsBsonDocument;
                 var operators = update["u"].AsBsonDocument;
-                var targets = collection.Where(x => Query.Matches(x, filter)).ToList();
-                if (!update.GetValue("multi", false).ToBoolean())
-                    targets = targets.Take(1).ToList();
+                var targets = Matching(collection, filter, !update.GetValue("multi", false).ToBoolean());
                 if (targets.Count == 0 && update.GetValue("upsert", false).ToBoolean())
                 {
                     var document = Query.EqualityFields(filter);
@@ -182,14 +180,21 @@ namespace MongoServer
             foreach (BsonDocument delete in deletes)
             {
                 var filter = delete["q"].AsBsonDocument;
-                var targets = collection.Where(x => Query.Matches(x, filter)).ToList();
-                if (delete.GetValue("limit", 0).ToInt32() == 1)
-                    targets = targets.Take(1).ToList();
+                var targets = Matching(collection, filter, delete.GetValue("limit", 0).ToInt32() == 1);
                 foreach (var target in targets)
                     collection.Remove(target);
                 n += targets.Count;
             }
             return new BsonDocument { { "n", n }, { "ok", 1.0 } };
+        }
+
+        /// <summary>
+        /// The documents that match the filter, or only the first of them.
+        /// </summary>
+        private static List<BsonDocument> Matching(List<BsonDocument> collection, BsonDocument filter, bool firstOnly)
+        {
+            var matches = collection.Where(x => Query.Matches(x, filter));
+            return (firstOnly ? matches.Take(1) : matches).ToList();
         }
 
         private IEnumerable<BsonDocument> Documents(string db, string name) =>
@@ -220,20 +225,20 @@ namespace MongoServer
         /// </summary>
         private IEnumerable<BsonDocument> Aggregate(string db, BsonDocument command)
         {
-            IEnumerable<BsonDocument> result = Documents(db, command["aggregate"].AsString).ToList();
+            var result = Documents(db, command["aggregate"].AsString);
             foreach (BsonDocument stage in command["pipeline"].AsBsonArray)
             {
                 var element = stage.GetElement(0);
                 switch (element.Name)
                 {
                     case "$match":
-                        result = result.Where(x => Query.Matches(x, element.Value.AsBsonDocument)).ToList();
+                        result = result.Where(x => Query.Matches(x, element.Value.AsBsonDocument));
                         break;
                     case "$skip":
-                        result = result.Skip(element.Value.ToInt32()).ToList();
+                        result = result.Skip(element.Value.ToInt32());
                         break;
                     case "$limit":
-                        result = result.Take(element.Value.ToInt32()).ToList();
+                        result = result.Take(element.Value.ToInt32());
                         break;
                     case "$group":
                         result = Group(result, element.Value.AsBsonDocument);
