@@ -51,9 +51,7 @@ namespace Hermes.Tests
         private static DUT Dut(DUTStateEnum state)
         {
             var dut = new DUT();
-            if (state == DUTStateEnum.Passed) dut.MarkPassed();
-            if (state == DUTStateEnum.Failed) dut.MarkFailed();
-            if (state == DUTStateEnum.Rejected) dut.MarkReject(1, "");
+            MongoFixture.Mark(dut, state);
             return dut;
         }
 

@@ -2,22 +2,16 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Hermes.Data;
-using Hermes.DataAccess;
 using Hermes.DataAccess.Mongo.Screens;
 using Xunit;
 
 namespace Hermes.Tests
 {
-    public class DetailScreenTests : IClassFixture<MongoFixture>, IDisposable
+    public class DetailScreenTests : AccessorTests
     {
-        private readonly DataAccessor accessor;
-
-        public DetailScreenTests(MongoFixture mongo)
+        public DetailScreenTests(MongoFixture mongo) : base(mongo)
         {
-            accessor = mongo.CreateAccessor();
         }
-
-        public void Dispose() => accessor.Term();
 
         /// <summary>
         /// Runs a command of the model and waits until it has finished.

@@ -6,6 +6,7 @@ using Hermes.Data;
 using Hermes.DataAccess;
 using MongoDB.Bson;
 using MongoDB.Driver;
+using Xunit;
 
 namespace Hermes.Tests
 {
@@ -59,15 +60,23 @@ namespace Hermes.Tests
             await accessor.SaveDutTracesAsync(dut, "INIT", Traces(0.9));
             foreach (var request in polish)
                 dut.AddPolishRecord(request, Traces(0.5));
-            if (state == DUTStateEnum.Passed) dut.MarkPassed();
-            if (state == DUTStateEnum.Failed) dut.MarkFailed();
-            if (state == DUTStateEnum.Rejected) dut.MarkReject(1, "reject");
-            if (state == DUTStateEnum.Error) dut.MarkError(1, "error");
+            Mark(dut, state);
             await accessor.SaveDutTracesAsync(dut, "FINAL", Traces(0.1));
             dut.TuningStartTime = start;
             dut.TuningEndTime = start.AddMinutes(1);
             await accessor.UpdateDUTAsync(dut);
             return dut;
+        }
+
+        /// <summary>
+        /// The Mark… call that gives a DUT the state; New and InProcess need none.
+        /// </summary>
+        public static void Mark(DUT dut, DUTStateEnum state)
+        {
+            if (state == DUTStateEnum.Passed) dut.MarkPassed();
+            if (state == DUTStateEnum.Failed) dut.MarkFailed();
+            if (state == DUTStateEnum.Rejected) dut.MarkReject(1, "reject");
+            if (state == DUTStateEnum.Error) dut.MarkError(1, "error");
         }
 
         /// <summary>
@@ -85,5 +94,22 @@ namespace Hermes.Tests
         }
 
         public void Dispose() => Server.Dispose();
+    }
+
+    /// <summary>
+    /// A test class whose tests use a DataAccessor, after Init, on the stand-in of its own fixture.
+    /// </summary>
+    public abstract class AccessorTests : IClassFixture<MongoFixture>, IDisposable
+    {
+        protected readonly MongoFixture mongo;
+        protected readonly DataAccessor accessor;
+
+        protected AccessorTests(MongoFixture mongo)
+        {
+            this.mongo = mongo;
+            accessor = mongo.CreateAccessor();
+        }
+
+        public void Dispose() => accessor.Term();
     }
 }

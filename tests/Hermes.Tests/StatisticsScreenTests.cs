@@ -3,25 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Hermes.Data;
-using Hermes.DataAccess;
 using Hermes.DataAccess.Mongo.Screens;
 using Xunit;
 
 namespace Hermes.Tests
 {
-    public class StatisticsScreenTests : IClassFixture<MongoFixture>, IDisposable
+    public class StatisticsScreenTests : AccessorTests
     {
         private static readonly DateTime Day1 = new DateTime(2024, 3, 4, 0, 0, 0, DateTimeKind.Local);
-        private readonly DataAccessor accessor;
-        private readonly MongoFixture mongo;
-
-        public StatisticsScreenTests(MongoFixture mongo)
+        public StatisticsScreenTests(MongoFixture mongo) : base(mongo)
         {
-            this.mongo = mongo;
-            accessor = mongo.CreateAccessor();
         }
-
-        public void Dispose() => accessor.Term();
 
         private async Task StoreTwoDaysAsync()
         {

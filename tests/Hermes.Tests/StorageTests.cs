@@ -10,18 +10,11 @@ using Xunit;
 
 namespace Hermes.Tests
 {
-    public class StorageTests : IClassFixture<MongoFixture>, IDisposable
+    public class StorageTests : AccessorTests
     {
-        private readonly MongoFixture mongo;
-        private readonly DataAccessor accessor;
-
-        public StorageTests(MongoFixture mongo)
+        public StorageTests(MongoFixture mongo) : base(mongo)
         {
-            this.mongo = mongo;
-            accessor = mongo.CreateAccessor();
         }
-
-        public void Dispose() => accessor.Term();
 
         private List<BsonDocument> Read(string collection, FilterDefinition<BsonDocument> filter) =>
             mongo.Collection(collection).Find(filter).ToList();
