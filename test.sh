@@ -6,6 +6,7 @@ out=$(dotnet build Hermes.sln -c Release -nologo -v quiet 2>&1) || { echo "$out"
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 mkdir -p .test-results
+rm -f .test-results/results.xml
 status=0
 mono "$runner" tests/Hermes.Tests/bin/Release/net48/Hermes.Tests.dll -parallel none -noshadow -xml .test-results/results.xml || status=$?
 summary=$(grep -o '<assembly [^>]*>' .test-results/results.xml)

@@ -313,11 +313,10 @@ namespace Hermes.DataAccess
 
                 var options = new UpdateOptions { IsUpsert = true };
                 await coll.UpdateOneAsync(filter, update, options);
-                // Runs after the summary upsert, so a failure here is caught below and reported as
-                // false even though the summary was already written. Each call inserts every
-                // polish record again, so repeated updates add duplicate polish documents.
-                await SaveDutAllPolishDataAsync(dut);
-                return true;
+                // Runs after the summary upsert, so a failure here is reported as false even though
+                // the summary was already written. Each call inserts only the polish records not
+                // stored yet, so repeated updates keep one document per record.
+                return await SaveDutAllPolishDataAsync(dut);
             }
             catch (Exception ex)
             {
@@ -371,8 +370,11 @@ namespace Hermes.DataAccess
                 var coll = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTPolishData);
                 if (coll == null) return false;
 
+                var filter = Builders<BsonDocument>.Filter.Eq("DUTID", dut.LongSN);
+                var stored = (await coll.Find(filter).Project(Builders<BsonDocument>.Projection.Include("ID")).ToListAsync()).Select(x => x["ID"].ToInt32()).ToList();
+
                 var bsonList = new List<BsonDocument>();
-                foreach (var record in dut.PolishRecords)
+                foreach (var record in dut.PolishRecords.Where(x => !stored.Contains(x.ID)))
                 {
                     bsonList.Add(new BsonDocument()
                         .Add("DUTID", dut.LongSN)
@@ -384,7 +386,8 @@ namespace Hermes.DataAccess
                             .Add("AMOUNT", record.Request.Amount))
                         .Add("Data", MongoSystem.TraceCollection2BsonDocument(record.SData)));
                 }
-                await coll.InsertManyAsync(bsonList);
+                if (bsonList.Any())
+                    await coll.InsertManyAsync(bsonList);
                 return true;
             }
             catch (Exception ex)

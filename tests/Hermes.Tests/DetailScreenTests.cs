@@ -58,6 +58,18 @@ namespace Hermes.Tests
             model.IsLocalSelf = true;
             Run(model, model.SearchCommand);
             Assert.Equal(new[] { "PASS" }, model.DUTs.Select(x => x.Result));
+
+            // A DUT stored between the count and the page read is listed, though no page counted it.
+            var before = day.AddDays(-1);
+            model.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(model.PageCount))
+                    MongoFixture.StoreDutAsync(accessor, DUTStateEnum.Passed, before.AddHours(8)).Wait();
+            };
+            model.StartDate = before;
+            model.EndDate = before;
+            Run(model, model.SearchCommand);
+            Assert.Equal((0, 1), (model.PageCount, model.DUTs.Length));
         }
 
         [Fact]
@@ -66,13 +78,14 @@ namespace Hermes.Tests
             var day = new DateTime(2024, 6, 12, 0, 0, 0, DateTimeKind.Local);
             await MongoFixture.StoreDutAsync(accessor, DUTStateEnum.Passed, day.AddHours(8), "ST-01",
                 new PolishRequest { HID = 1, PID = 2, Amount = 0.5 }, new PolishRequest { HID = 3, PID = 4, Amount = 0.25 });
+            await MongoFixture.StoreDutAsync(accessor, DUTStateEnum.Failed, day.AddHours(9));
 
             var model = Model(day);
             Run(model, model.SearchCommand);
             MongoFixture.WaitFor(() => model.CurrentTrace != null);
 
-            Assert.Equal(new[] { "INIT", $"Polish ID:1, HID=1, PID=2, amount={0.5}", $"Polish ID:2, HID=3, PID=4, amount={0.25}", "FINAL" },
-                model.Traces.Select(x => x.Description));
+            var polished = new[] { "INIT", $"Polish ID:1, HID=1, PID=2, amount={0.5}", $"Polish ID:2, HID=3, PID=4, amount={0.25}", "FINAL" };
+            Assert.Equal(polished, model.Traces.Select(x => x.Description));
             Assert.Equal((1, 4, "INIT"), (model.TraceIndex, model.TraceCount, model.CurrentTrace.Description));
             Assert.Equal(0.9, model.CurrentTrace.Data.GetTrace(ChahoFW.SParameterEnum.S11).SData[0]);
             Assert.False(model.PrevTraceCommand.CanExecute(null));
@@ -88,6 +101,15 @@ namespace Hermes.Tests
             Assert.Equal(3, model.TraceIndex);
             model.FirstTraceCommand.Execute(null);
             Assert.Equal((1, "INIT"), (model.TraceIndex, model.CurrentTrace.Description));
+
+            // Selecting another DUT and back before its traces are loaded shows only the last one's.
+            var shown = model.CurrentTrace;
+            model.SelectedDUT = model.DUTs[1];
+            model.SelectedDUT = model.DUTs[0];
+            MongoFixture.WaitFor(() => model.CurrentTrace != shown);
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(polished, model.Traces.Select(x => x.Description));
+            Assert.Equal(4, model.TraceCount);
         }
 
         [Fact]

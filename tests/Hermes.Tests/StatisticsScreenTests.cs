@@ -69,6 +69,21 @@ namespace Hermes.Tests
 
             var reversed = new DutStatisticsScreenModel { StartDate = Day1, StartTime = Day1.AddHours(10), EndDate = Day1, EndTime = Day1.AddHours(9) };
             Assert.False(reversed.SearchCommand.CanExecute(null));
+
+            // A document without a result fails the search, and the failure is logged.
+            mongo.Collection("DUT_INFO").InsertOne(new MongoDB.Bson.BsonDocument { { "ProcessStartTime", Day1.AddHours(12) }, { "PolishCount", 0 } });
+            var log = new System.IO.StringWriter();
+            var error = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                Assert.Equal(0, Search(false).Total);
+            }
+            finally
+            {
+                Console.SetError(error);
+            }
+            Assert.Contains("Exception when search statistics", log.ToString());
         }
     }
 }

@@ -78,6 +78,7 @@ namespace Hermes.Tests
             polished.AddPolishRecord(new PolishRequest { HID = 1, PID = 2, Amount = 0.25 }, MongoFixture.Traces(0.3));
             polished.MarkPassed();
             Assert.True(await accessor.UpdateDUTAsync(polished));
+            Assert.True(await accessor.UpdateDUTAsync(polished));
 
             var stored = Read("DUT_INFO", Eq("DUTID", polished.LongSN)).Single();
             Assert.Equal(3, stored["PolishCount"].AsInt32);

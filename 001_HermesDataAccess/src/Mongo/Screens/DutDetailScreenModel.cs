@@ -27,6 +27,11 @@ namespace Hermes.DataAccess.Mongo.Screens
         /// </summary>
         bool _InProcess = false;
 
+        /// <summary>
+        /// Counts the trace loads started by selection changes; only the latest one shows its traces.
+        /// </summary>
+        int _TraceLoad = 0;
+
         public DutDetailScreenModel()
         {
             this.InitCommands();
@@ -548,7 +553,9 @@ namespace Hermes.DataAccess.Mongo.Screens
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                Logger.Error("[Mongo] Exception when count DUT pages", ex);
+            }
 
             // Runs even when the count failed, so PageCount becomes 0 and PageIndex 1. The page
             // commands are then disabled because Pages is empty.
@@ -589,7 +596,7 @@ namespace Hermes.DataAccess.Mongo.Screens
 
                     // Only the fields read below are fetched. Each of them must exist in the
                     // document, because the indexers below throw on a missing field, and the catch
-                    // then ends the page early.
+                    // then drops the page.
                     var projection = Builders<BsonDocument>.Projection.Include("DUTID").Include("SN").Include("ProcessStartTime").Include("ProcessStopTime").Include("PolishCount").Include("Result").Include("State");
 
                     var sortDefinition = Builders<BsonDocument>.Sort.Ascending("ProcessStartTime");
@@ -643,7 +650,11 @@ namespace Hermes.DataAccess.Mongo.Screens
                 }
             }
             catch (Exception ex)
-            { }
+            {
+                // A page that failed part-way is not shown, so its bounds are not cached either.
+                Logger.Error("[Mongo] Exception when search DUTs", ex);
+                duts.Clear();
+            }
 
             // Descending queries return the newest records first, so the rows are sorted back into
             // time order. The page's Start and Stop below are then taken from the oldest and
@@ -653,10 +664,10 @@ namespace Hermes.DataAccess.Mongo.Screens
             // traces when the page is empty.
             this.SelectedDUT = this.DUTs.ElementAtOrDefault(0);
 
-            if (this.DUTs.Any())
+            // PageIndex is 1-based. Rows stored after CountPagesAsync can leave fewer pages than
+            // PageIndex, and such a page has no bounds to keep.
+            if (this.DUTs.Any() && this.PageIndex <= this.Pages.Count)
             {
-                // PageIndex is 1-based. This assumes CountPagesAsync created at least PageIndex
-                // pages, which holds when this search matched rows under the same filter.
                 var page = this.Pages[this.PageIndex - 1];
 
                 page.Start = this.DUTs.First().Time;
@@ -688,12 +699,13 @@ namespace Hermes.DataAccess.Mongo.Screens
             else if (this.PageIndex == this.Pages.Count)
                 await SearchAsync(Start, End, null, Limit, SortDirection.Descending);
             else
-                await SearchAsync(Start, End, this.PageIndex * Limit, Limit, SortDirection.Descending);
+                await SearchAsync(Start, End, (this.PageIndex - 1) * Limit, Limit, SortDirection.Ascending);
         }
 
         private async Task OnSelectedDUTChangedAsync()
         {
-            Traces.Clear();
+            var load = ++_TraceLoad;
+            var loaded = new List<DutTraceData>();
 
             if (this.SelectedDUT != null)
             {
@@ -716,6 +728,7 @@ namespace Hermes.DataAccess.Mongo.Screens
                             var option = new FindOptions<BsonDocument, BsonDocument>()
                             {
                                 Projection = projection,
+                                Sort = sort,
                             };
 
                             using (var cursor = await collPolishData.FindAsync(filter, option))
@@ -738,7 +751,7 @@ namespace Hermes.DataAccess.Mongo.Screens
 
                                         var coll = MongoSystem.TraceCollectionFromBsonDocument(item.GetValue("Data") as BsonDocument);
 
-                                        this.Traces.Add(new DutTraceData()
+                                        loaded.Add(new DutTraceData()
                                         {
                                             DUTID = dutID,
                                             Description = $"Polish ID:{polID}, HID={hid}, PID={pid}, amount={amour}",
@@ -796,7 +809,7 @@ namespace Hermes.DataAccess.Mongo.Screens
                                                 // index 0 puts INIT ahead of them. FINAL is appended
                                                 // after them, which gives the order INIT, polish
                                                 // steps, FINAL.
-                                                this.Traces.Insert(0, new DutTraceData()
+                                                loaded.Insert(0, new DutTraceData()
                                                 {
                                                     DUTID = dutID,
                                                     Description = "INIT",
@@ -806,7 +819,7 @@ namespace Hermes.DataAccess.Mongo.Screens
                                             else if (state == "FINAL")
                                             {
                                                 var coll = MongoSystem.TraceCollectionFromBsonDocument(trace.GetValue("Data") as BsonDocument);
-                                                this.Traces.Add(new DutTraceData()
+                                                loaded.Add(new DutTraceData()
                                                 {
                                                     DUTID = dutID,
                                                     Description = "FINAL",
@@ -825,6 +838,12 @@ namespace Hermes.DataAccess.Mongo.Screens
                 }
                 #endregion
             }
+
+            // A later selection has started its own load, which shows its traces instead.
+            if (load != _TraceLoad)
+                return;
+            Traces.Clear();
+            Traces.AddRange(loaded);
 
             try
             {

@@ -726,8 +726,9 @@ namespace Hermes.DataAccess.Mongo.Screens
 					this.TimeBrackets = brackets.ToArray ();
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Logger.Error ("[Mongo] Exception when search statistics", ex);
 			}
 
 			_InProcess = false;
