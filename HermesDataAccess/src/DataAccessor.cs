@@ -46,8 +46,6 @@ namespace Hermes.DataAccess
                     MongoSystem.Client = new MongoClient(conn);
                 }
 
-                var collDUTPart = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTPart);
-                var collDUTBatch = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTBatch);
                 var collDUTInfo = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTInfo);
                 var keysDefinition = Builders<BsonDocument>.IndexKeys.Ascending("DUTID");
                 var indexModel = new CreateIndexModel<BsonDocument>(keysDefinition);
@@ -65,10 +63,10 @@ namespace Hermes.DataAccess
                  indexModel = new CreateIndexModel<BsonDocument>(keysDefinition);
                  collDUT.Indexes.CreateOneAsync(indexModel);
 
-                var collDUTTesting = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTCameraData);
+                var collDUTCamera = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTCameraData);
                  keysDefinition = Builders<BsonDocument>.IndexKeys.Ascending("DUTID");
                  indexModel = new CreateIndexModel<BsonDocument>(keysDefinition);
-                 collDUTTesting.Indexes.CreateOneAsync(indexModel);
+                 collDUTCamera.Indexes.CreateOneAsync(indexModel);
 
                 Cleaner.Init();
             }
@@ -90,7 +88,7 @@ namespace Hermes.DataAccess
             MongoSystem.SystemName = SystemName;
         }
 
-        #region IDataAccessor
+        #region DataAccessorBase
 
         public override async Task<bool> CleanDataAsync()
         {
