@@ -36,19 +36,13 @@ namespace Hermes.DataAccess.Mongo.Screens
         {
             this.InitCommands();
 
-            var now = DateTime.Now;
-
             // The default window is the whole of the current day.
             this.StartDate = DateTime.Today;
             this.StartTime = DateTime.Today;
             this.EndDate = DateTime.Today;
-            var temp = DateTime.Today;
-            temp = temp.AddHours(23);
-            temp = temp.AddMinutes(59);
-            temp = temp.AddSeconds(59);
             // The end is set to 23:59:59.999 so the inclusive upper bound also covers records in
             // the last second of the day.
-            this.EndTime = temp.AddMilliseconds(999);
+            this.EndTime = DateTime.Today.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(999);
         }
 
         [ChahoProperty]
@@ -514,8 +508,8 @@ namespace Hermes.DataAccess.Mongo.Screens
 
             try
             {
-                var collUDTInfo = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTInfo);
-                if (collUDTInfo != null)
+                var collDUTInfo = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTInfo);
+                if (collDUTInfo != null)
                 {
                     // Both ends are inclusive. This filter must stay identical to the one in
                     // SearchAsync, or the page count will not match the rows the pages return.
@@ -540,7 +534,7 @@ namespace Hermes.DataAccess.Mongo.Screens
                     if (fltResults.Any())
                         filter &= Builders<BsonDocument>.Filter.Or(fltResults);
 
-                    var count = await collUDTInfo.CountDocumentsAsync(filter);
+                    var count = await collDUTInfo.CountDocumentsAsync(filter);
 
                     // Ceiling division. For example, 250 records with a Limit of 100 give 2 + 1 =
                     // 3 pages, and 200 records give exactly 2.
@@ -571,8 +565,8 @@ namespace Hermes.DataAccess.Mongo.Screens
 
             try
             {
-                var collUDTInfo = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTInfo);
-                if (collUDTInfo != null)
+                var collDUTInfo = MongoSystem.GetCollection<BsonDocument>(MongoSystem.DatabaseName, MongoSystem.CollName_DUTInfo);
+                if (collDUTInfo != null)
                 {
                     var filter = Builders<BsonDocument>.Filter.Gte("ProcessStartTime", start) & Builders<BsonDocument>.Filter.Lte("ProcessStartTime", end);
 
@@ -611,7 +605,7 @@ namespace Hermes.DataAccess.Mongo.Screens
                         Skip = skip,
                     };
 
-                    using (var cursor = await collUDTInfo.FindAsync(filter, option))
+                    using (var cursor = await collDUTInfo.FindAsync(filter, option))
                     {
                         while (cursor.MoveNext() && cursor.Current != null)
                         {
@@ -747,14 +741,14 @@ namespace Hermes.DataAccess.Mongo.Screens
                                         // polish list is dropped.
                                         var hid = request.GetValue("HID").ToInt32();
                                         var pid = request.GetValue("PID").ToInt32();
-                                        var amour = request.GetValue("AMOUNT").ToDouble();
+                                        var amount = request.GetValue("AMOUNT").ToDouble();
 
                                         var coll = MongoSystem.TraceCollectionFromBsonDocument(item.GetValue("Data") as BsonDocument);
 
                                         loaded.Add(new DutTraceData()
                                         {
                                             DUTID = dutID,
-                                            Description = $"Polish ID:{polID}, HID={hid}, PID={pid}, amount={amour}",
+                                            Description = $"Polish ID:{polID}, HID={hid}, PID={pid}, amount={amount}",
                                             Data = coll,
                                         });
                                     }
