@@ -332,7 +332,7 @@ namespace Hermes.DataAccess.Mongo.Screens
 
 		private bool _InProcess = false;
 
-		private void _DubugTest ()
+		private void _DebugTest ()
 		{
 			_InProcess = true;
 			ResetCounters ();
@@ -422,7 +422,7 @@ namespace Hermes.DataAccess.Mongo.Screens
 			_InProcess = false;
 		}
 
-		private void _DubugTest2 ()
+		private void _DebugTest2 ()
 		{
 			_InProcess = true;
 			ResetCounters ();
@@ -705,19 +705,19 @@ namespace Hermes.DataAccess.Mongo.Screens
 					// out REJECT and ERROR. For example, 90 pass, 10 fail and 5 reject give a
 					// yield of 90 / 100 = 0.9. When there are no passes or fails, both values stay
 					// at the 0 set by ResetCounters.
-					var e = pass + fail;
-					if (e > 0)
+					var denominator = pass + fail;
+					if (denominator > 0)
 					{
-						this.Yield = Convert.ToDouble (this.Passed) / Convert.ToDouble (e);
-						this.FirstPassPercent = Convert.ToDouble (this.FirstPass) / Convert.ToDouble (e);
+						this.Yield = Convert.ToDouble (this.Passed) / Convert.ToDouble (denominator);
+						this.FirstPassPercent = Convert.ToDouble (this.FirstPass) / Convert.ToDouble (denominator);
 					}
 
 					foreach (var t in brackets)
 					{
-						e = t.Pass + t.Fail;
-						if (e > 0)
+						denominator = t.Pass + t.Fail;
+						if (denominator > 0)
 						{
-							t.Yield = Convert.ToDouble (t.Pass) / Convert.ToDouble (e);
+							t.Yield = Convert.ToDouble (t.Pass) / Convert.ToDouble (denominator);
 						}
 					}
 
@@ -747,17 +747,17 @@ namespace Hermes.DataAccess.Mongo.Screens
 			// Bucket size follows the span: over 365 days by year, over 31 days by month, 1 day or
 			// more by day, otherwise by hour. For example, a 2-day range gives up to three daily
 			// buckets when it starts partway through a day.
-			var h = end-start;
+			var span = end-start;
 
-			if (h.TotalDays > 365) // several years
+			if (span.TotalDays > 365) // several years
 			{
 				this.GenerateBracketsByYear (list, start, end);
 			}
-			else if (h.TotalDays > 31)
+			else if (span.TotalDays > 31)
 			{
 				this.GenerateBracketsByMonth (list, start, end);
 			}
-			else if (h.TotalDays >= 1)
+			else if (span.TotalDays >= 1)
 			{
 				this.GenerateBracketsByDay (list, start, end);
 			}
