@@ -13,9 +13,9 @@ namespace Hermes.Data
         {
             // SN is the last 12 characters of a new GUID, the final group after the fourth hyphen,
             // so it is short but less unique than LongSN, which holds the full GUID.
-            var guidStr = Guid.NewGuid();
-            SN = guidStr.ToString().Substring(24);
-            LongSN = guidStr.ToString();
+            var guid = Guid.NewGuid();
+            SN = guid.ToString().Substring(24);
+            LongSN = guid.ToString();
             State = DUTStateEnum.New;
             CreateTime = DateTime.Now;
             ErrorCode = 0;
@@ -420,7 +420,7 @@ namespace Hermes.Data
 
                 if (rules.Fail is CountRule countrule)
                 {
-                    Counters.Add(new OccurtanceCounter()
+                    Counters.Add(new OccurrenceCounter()
                     {
                         Count = countrule.Count,
                         Total = countrule.Total,
@@ -443,7 +443,7 @@ namespace Hermes.Data
 
                 if (rules.Reject is CountRule countrule2)
                 {
-                    Counters.Add(new OccurtanceCounter()
+                    Counters.Add(new OccurrenceCounter()
                     {
                         Count = countrule2.Count,
                         Total = countrule2.Total,
@@ -466,7 +466,7 @@ namespace Hermes.Data
 
                 if (rules.Error is CountRule countrule3)
                 {
-                    Counters.Add(new OccurtanceCounter()
+                    Counters.Add(new OccurrenceCounter()
                     {
                         Count = countrule3.Count,
                         Total = countrule3.Total,
@@ -497,7 +497,7 @@ namespace Hermes.Data
         /// </summary>
         public JobRuleAction GetAction(out string reason)
         {
-            JobCounter overrideCounter = null; // warn 
+            JobCounter warnCounter = null;
             foreach( var counter in Counters )
             {
                 var action = counter.GetAction();
@@ -508,16 +508,16 @@ namespace Hermes.Data
                 }
                 else if ( action == JobRuleAction.Warn )
                 {
-                    if ( overrideCounter == null )
+                    if ( warnCounter == null )
                     {
-                        overrideCounter = counter;
+                        warnCounter = counter;
                     }
                 }
             }
 
-            if (overrideCounter != null)
+            if (warnCounter != null)
             {
-                reason = overrideCounter.ToString();
+                reason = warnCounter.ToString();
                 return JobRuleAction.Warn;
             }
             else
@@ -576,7 +576,7 @@ namespace Hermes.Data
         }
     }
 
-    internal class OccurtanceCounter : JobCounter
+    internal class OccurrenceCounter : JobCounter
     {
         public int Count { get; set; }
 
